@@ -1,0 +1,7 @@
+namespace LandeRen.Foundation.Common.Web.Jwt
+{
+    public interface IJwtGenerator<T>
+    {
+        string generateToken(T attributes);
+    }
+}

@@ -1,0 +1,7 @@
+namespace LandeRen.Foundation.Common.WhiteboxAES
+{
+    public interface Key
+    {
+        byte[] getEncoded();
+    }
+}
