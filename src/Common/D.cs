@@ -39,14 +39,12 @@ namespace LandeRen.Foundation.Common
 
         public string d(int size, string saltPath)
         {
-            // The library path is joined to the DLL name with no separator, so the configured path
-            // must end in a separator. The default "." gives ".foundation-native-common.dll".
-            string libPath = propertyLoader.getProperty(CONST.PropertyName.LIBRARY_PATH, ".") + "foundation-native-common.dll";
+            string libPath = Path.Combine(propertyLoader.getProperty(CONST.PropertyName.LIBRARY_PATH, "."), "foundation-native-common.dll");
             // The DLL must match the process bitness, as the error text notes.
             IntPtr h = LoadLibrary(libPath);
             if (h == IntPtr.Zero)
             {
-                throw new Exception("Unable to load dll (wd: " + Directory.GetCurrentDirectory() + ". Check it is 32bit: " + libPath);
+                throw new System.Exception("Unable to load dll (wd: " + Directory.GetCurrentDirectory() + ". Check it is 32bit: " + libPath);
             }
             // A missing export gives a zero pointer, which fails in GetDelegateForFunctionPointer.
             var bbPtr = GetProcAddress(h, "bb");

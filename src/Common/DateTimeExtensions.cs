@@ -6,17 +6,22 @@ namespace LandeRen.Foundation.Common
     {
         /// <summary>
         /// Milliseconds since the Unix epoch. For example, 1970-01-01 00:00:01 UTC gives 1000. A
-        /// Local-kind value is not converted to UTC first.
+        /// Local-kind value is converted to UTC first.
         /// </summary>
         public static long GetTime(this DateTime dateTime)
         {
-            return (long)(dateTime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+            return (long)(Utc(dateTime) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
         public static long GetTimeInSeconds(this DateTime dateTime)
         {
             // Whole seconds since the epoch, truncated toward zero.
-            return (long)(dateTime - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+            return (long)(Utc(dateTime) - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+        }
+
+        private static DateTime Utc(DateTime dateTime)
+        {
+            return dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime;
         }
     }
 }

@@ -87,7 +87,7 @@ namespace LandeRen.Foundation.Common
 		/// Write Exception object in log
 		/// </summary>
 		/// <param name="ex">Exception object that holds information about error</param>
-		public static void WriteError(Exception ex)
+		public static void WriteError(System.Exception ex)
 		{
 			Logger.Error(ex.Message, ex);
 		}

@@ -121,24 +121,27 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         {
             byte[] K = K1;
 
-            // only extra final block padding should be done if bufferLen falls into the second block
-            if (bufferLen > BLOCK_SIZE && bufferLen < BUFFER_SIZE)
+            // the first block is a full one if bufferLen falls into the second block
+            if (bufferLen > BLOCK_SIZE)
             {
-                // Example: with bufferLen 20, byte 20 becomes 0x80 and bytes 21 to 31 become zero.
-                buffer[bufferLen] = 0x80;
-                for (var idx = bufferLen + 1; idx < BUFFER_SIZE; ++idx)
+                // a partial second block is padded and uses the second key. Example: with
+                // bufferLen 20, byte 20 becomes 0x80 and bytes 21 to 31 become zero.
+                if (bufferLen < BUFFER_SIZE)
                 {
-                    buffer[idx] = 0x00;
+                    buffer[bufferLen] = 0x80;
+                    for (var idx = bufferLen + 1; idx < BUFFER_SIZE; ++idx)
+                    {
+                        buffer[idx] = 0x00;
+                    }
+                    K = K2;
                 }
 
                 // move it to the first block
                 Array.Copy(buffer, 0, blockBuffer, 0, BLOCK_SIZE);
                 aesCipher.update(blockBuffer, null);
 
-                // now get the actual second block (in the first block position) and use the second key to encrypt
+                // now get the actual second block (in the first block position)
                 Array.Copy(buffer, BLOCK_SIZE, buffer, 0, BLOCK_SIZE);
-
-                K = K2;
             }
 
             for (var idx = 0; idx < BLOCK_SIZE; ++idx)

@@ -34,7 +34,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 byte[] cipher = Resources.cipher;
                 aesCipher.init(CipherAES.ENCRYPT_MODE, new KeyTLV(cipher));
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Console.WriteLine(ex.Message + Environment.NewLine + ex.StackTrace);
                 Log.WriteError(ex);

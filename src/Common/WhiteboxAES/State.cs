@@ -95,7 +95,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 throw new System.NullReferenceException("State is not initialized");
 
             if (immutable)
-                throw new Exception("State is set as immutable, cannot change");
+                throw new System.Exception("State is set as immutable, cannot change");
             state[idx] = b;
         }
 
@@ -200,7 +200,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             // Replaces the array with a new zeroed one. Earlier references from getState keep the
             // old contents.
             if (immutable)
-                throw new Exception("State is set as immutable, cannot change");
+                throw new System.Exception("State is set as immutable, cannot change");
             state = new byte[BYTES];
         }
 
@@ -236,7 +236,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             if (state.Length != BYTES)
                 throw new System.ArgumentException("XOR table has to have 8 sub-tables");
             if (immutable)
-                throw new Exception("State is set as immutable, cannot change");
+                throw new System.Exception("State is set as immutable, cannot change");
             if (copy)
                 this.state = Arrays.copyOf(state, BYTES);
             else
@@ -249,7 +249,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         public virtual void loadFrom(State src)
         {
             if (immutable)
-                throw new Exception("State is set as immutable, cannot change");
+                throw new System.Exception("State is set as immutable, cannot change");
             // Copies into the current array, so earlier getState references see the new bytes.
             // this.state must already be allocated.
             Array.Copy(src.getState(), 0, this.state, 0, BYTES);

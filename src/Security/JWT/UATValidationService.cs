@@ -10,7 +10,7 @@ using LandeRen.Foundation.Web;
 using LandeRen.Foundation.Common.UserMgnt.DTO;
 using LandeRen.Foundation.Common.UserMgnt.Exception;
 using LandeRen.Foundation.Crypto.JWT;
-using Log4NetLogger = LandeRen.Foundation.Common.Log4NetLogger;
+using Log4NetLogger = LandeRen.Foundation.Common.Log;
 
 namespace LandeRen.Foundation.Security.JWT
 {

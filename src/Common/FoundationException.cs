@@ -1,0 +1,7 @@
+namespace LandeRen.Foundation.Common
+{
+    public class FoundationException : System.Exception
+    {
+        public FoundationException(string message) : base(message) { }
+    }
+}
