@@ -85,8 +85,7 @@ namespace LandeRen.Foundation.HttpClient
             content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
             content.Headers.ContentDisposition.Name = "data";
             content.Headers.ContentDisposition.FileName = filename;
-            // The part name here has a leading space, unlike DoPostImages.
-            multiPartForm.Add(content, " file", filename);
+            multiPartForm.Add(content, "file", filename);
             // Additional fields
             if (obj != null)
             {
@@ -166,7 +165,7 @@ namespace LandeRen.Foundation.HttpClient
         /// the Windows event log and an empty string is returned, so the request goes out without a
         /// usable token.
         /// </summary>
-        private static string GetServiceAuthToken(ServiceType issuer, ServiceType subject, ServiceType audience, SOLRAZOUserAuthDetails solrazoUserAuthDetails = null)
+        internal static string GetServiceAuthToken(ServiceType issuer, ServiceType subject, ServiceType audience, SOLRAZOUserAuthDetails solrazoUserAuthDetails = null)
         {
             string serviceToken = String.Empty;
 

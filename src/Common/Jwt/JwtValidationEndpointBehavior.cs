@@ -62,7 +62,7 @@ namespace LandeRen.Foundation.Common.Jwt
 
                 return true;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 Log.WriteError(ex);
                 throw new WebFaultException(HttpStatusCode.Unauthorized);

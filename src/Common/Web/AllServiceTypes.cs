@@ -7,7 +7,7 @@ namespace LandeRen.Foundation.Common.Web
     /// </summary>
     public class AllServiceTypes
     {
-        protected static readonly List<AllServiceTypes> knownTypes = new List<AllServiceTypes>();
+        protected internal static readonly List<AllServiceTypes> knownTypes = new List<AllServiceTypes>();
 
         public string AppName { get; }
 
