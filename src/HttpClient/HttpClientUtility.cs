@@ -83,7 +83,7 @@ namespace LandeRen.Foundation.HttpClient
             StreamContent content = new StreamContent(fileStream);
             content.Headers.Add("Content-Type", "application/octet-stream");
             content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
-            content.Headers.ContentDisposition.Name = "data";
+            content.Headers.ContentDisposition.Name = "file";
             content.Headers.ContentDisposition.FileName = filename;
             multiPartForm.Add(content, "file", filename);
             // Additional fields
@@ -116,7 +116,7 @@ namespace LandeRen.Foundation.HttpClient
             StreamContent content = new StreamContent(fileStream);
             content.Headers.Add("Content-Type", "application/octet-stream");
             content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
-            content.Headers.ContentDisposition.Name = "data";
+            content.Headers.ContentDisposition.Name = "file";
             content.Headers.ContentDisposition.FileName = filename;
             multiPartForm.Add(content, "file", filename);
 

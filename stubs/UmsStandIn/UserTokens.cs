@@ -19,8 +19,7 @@ namespace LandeRen.Foundation.StandIn
         private static readonly KeyResolver keyResolver = KeyResolverFactory.GetInstance(AbstractAuthService.KEY_COMPONENT_ID);
 
         /// <summary>
-        /// An HS256 user token from the global user-management service to itself, signed with the
-        /// key KeyResolver derives from its jti and exp.
+        /// An HS256 user token from the global user-management service to itself.
         /// </summary>
         public static string Issue(string subject, string version, SOLRAZOUserAuthDetails user, DateTime expires)
         {
@@ -38,6 +37,14 @@ namespace LandeRen.Foundation.StandIn
             {
                 payload["userAuthDetails"] = new Dictionary<string, object> { ["tenantId"] = user.tenantId };
             }
+            return Sign(payload);
+        }
+
+        /// <summary>
+        /// Signs the payload, which holds jti and exp, with the key KeyResolver derives from them.
+        /// </summary>
+        public static string Sign(JwtPayload payload)
+        {
             List<Claim> keyClaims = new List<Claim> { new Claim("jti", (string)payload["jti"]), new Claim("exp", payload["exp"].ToString()) };
             byte[] key = keyResolver.ResolveSigningKey(keyClaims).GetSymmetricKey();
             JwtHeader header = new JwtHeader(new SigningCredentials(new SymmetricSecurityKey(key), SecurityAlgorithms.HmacSha256));
