@@ -124,14 +124,14 @@ namespace LandeRen.Foundation.Tests
         }
 
         [Fact]
-        public void ServiceRequestsWithoutAValidServiceTokenAreRefused()
+        public async Task ServiceRequestsWithoutAValidServiceTokenAreRefused()
         {
             string url = standIn.BaseUrl + "/svc-fnd-ums/services/ums/groups/";
             using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
             {
-                Assert.Equal(HttpStatusCode.Unauthorized, client.GetAsync(url).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(url)).StatusCode);
                 client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Bearer not.a.token");
-                Assert.Equal(HttpStatusCode.Unauthorized, client.GetAsync(url).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync(url)).StatusCode);
             }
         }
 
