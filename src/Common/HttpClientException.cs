@@ -4,17 +4,15 @@ using System.Net;
 namespace LandeRen.Foundation.Common
 {
     /// <summary>
-    /// A failed response: its status, its body, and the error code the body names ("errorCode"),
-    /// or the status name when the body names none.
+    /// A failed response: its body, and the error code the body names ("errorCode"), or the
+    /// status name when the body names none.
     /// </summary>
     public class HttpClientException : System.Exception
     {
-        public HttpStatusCode StatusCode { get; }
         public string ErrorCode { get; }
 
         public HttpClientException(HttpStatusCode statusCode, string body) : base(body)
         {
-            StatusCode = statusCode;
             try
             {
                 ErrorCode = (string)JObject.Parse(body)["errorCode"];
