@@ -171,12 +171,17 @@ namespace LandeRen.Foundation.HttpClient
 
             try
             {
-                if (!serviceImplDict.ContainsKey(issuer.AppName))
+                JwtServiceComponentAuthImpl serviceImpl;
+                lock (serviceImplDict)
                 {
-                    serviceImplDict.Add(issuer.AppName, new JwtServiceComponentAuthImpl(issuer, new ComponentAuthConfiguration(propertyLoader, cryptoManager)));
+                    if (!serviceImplDict.ContainsKey(issuer.AppName))
+                    {
+                        serviceImplDict.Add(issuer.AppName, new JwtServiceComponentAuthImpl(issuer, new ComponentAuthConfiguration(propertyLoader, cryptoManager)));
+                    }
+                    serviceImpl = serviceImplDict[issuer.AppName];
                 }
                 CatPayload payload = new CatPayload(subject, audience, solrazoUserAuthDetails);
-                serviceToken = SERVICEAUTHTOKEN_PREFIX + serviceImplDict[issuer.AppName].generateToken(payload);
+                serviceToken = SERVICEAUTHTOKEN_PREFIX + serviceImpl.generateToken(payload);
             }
             catch (Exception e)
             {

@@ -13,6 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -86,6 +87,18 @@ namespace LandeRen.Foundation.Tests
             Assert.True(UMSClient.UMSChangePassword(context, change).Item1);
             Assert.False(Login("alice", "alice-first-password").Item1);
             Assert.True(Login("alice", "alice-new").Item1);
+        }
+
+        [Fact]
+        public void RequestsStartedAtOnceByANewIssuerAllCarryAToken()
+        {
+            Barrier start = new Barrier(4);
+            Task<string>[] tokens = Enumerable.Range(0, 4).Select(i => Task.Factory.StartNew(() =>
+            {
+                start.SignalAndWait();
+                return HttpClientUtility.GetServiceAuthToken(ServiceType.RMM_SERVICE, ServiceType.RMM_SERVICE, ServiceType.USER_MANAGEMENT_SERVICE);
+            }, TaskCreationOptions.LongRunning)).ToArray();
+            Assert.All(tokens, token => Assert.StartsWith("Bearer ey", token.Result));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IdentityModel.Tokens.Jwt;
 using System.Linq;
 using System.Security.Claims;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace LandeRen.Foundation.Tests
@@ -31,6 +32,7 @@ namespace LandeRen.Foundation.Tests
         }
 
         [Theory]
+        [InlineData(0, "bb1d6929e95937287fa37d129b756746")]
         [InlineData(16, "070a16b46b4d4144f79bdd9dd04a287c")]
         [InlineData(40, "dfa66747de9ae63030ca32611497c827")]
         [InlineData(64, "51f0bebf7e3b9d92fc49741779363cfe")]
@@ -42,6 +44,18 @@ namespace LandeRen.Foundation.Tests
             cmac.init(new SecretKeySpec(Hex("2b7e151628aed2a6abf7158809cf4f3c")));
             Assert.Equal(Hex(tag), cmac.doFinal(message));
             Assert.Equal(Hex(tag), cmac.doFinal(message));
+            // The same message in two parts; with 64 bytes the last part just fills the buffer.
+            cmac.update(message.Take(length - 8).ToArray());
+            Assert.Equal(Hex(tag), cmac.doFinal(message.Skip(length - 8).ToArray()));
+        }
+
+        [Fact]
+        public void TlvParsingEndsAtTrailingFiller()
+        {
+            // A constructed element whose only content byte is 0xFF filler.
+            Task<TLV> parse = Task.Run(() => new TLV(new byte[] { 0x30, 0x01, 0xFF }));
+            Assert.True(parse.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(0x30, parse.Result.tag);
         }
 
         [Fact]

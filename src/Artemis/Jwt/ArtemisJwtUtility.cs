@@ -174,10 +174,10 @@ namespace LandeRen.Foundation.Artemis.Jwt
 
                 JwtSecurityToken token = (JwtSecurityToken)(new JwtSecurityTokenHandler()).ReadToken(inputJwt);
                 Dictionary<string, Claim> claims = (token != null) ? token.Claims.ToDictionary(c => c.Type) : null;
-                Claim artemisClaim = claims[ARTEMIS_JWT_CONFIRMATION];
+                Claim artemisClaim = claims.ContainsKey(ARTEMIS_JWT_CONFIRMATION) ? claims[ARTEMIS_JWT_CONFIRMATION] : null;
                 long iat = 0;
                 ulong counter = 0;
-                if (artemisClaim != null && string.IsNullOrEmpty(artemisClaim.Value))
+                if (artemisClaim == null || string.IsNullOrEmpty(artemisClaim.Value))
                 {
                     throw new Newtonsoft.Json.JsonException();
                 }
@@ -197,8 +197,8 @@ namespace LandeRen.Foundation.Artemis.Jwt
                 {
                     Subject = token.Subject,
                     Issuer = token.Issuer,
-                    Name = claims["name"] == null ? null : claims["name"].Value,
-                    SerialNumber = claims["serial_number"] == null ? null : claims["serial_number"].Value,
+                    Name = !claims.ContainsKey("name") ? null : claims["name"].Value,
+                    SerialNumber = !claims.ContainsKey("serial_number") ? null : claims["serial_number"].Value,
                     iat = iat,
                     ValidFrom = token.ValidFrom,
                     ValidTo = token.ValidTo,

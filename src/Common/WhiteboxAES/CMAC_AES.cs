@@ -83,7 +83,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             int idx = 0;
 
             // fill up the buffer if it will fit there
-            if (@in.Length < BUFFER_SIZE - bufferLen)
+            if (@in.Length <= BUFFER_SIZE - bufferLen)
             {
                 // data will fit inside buffer
                 Array.Copy(@in, 0, buffer, bufferLen, @in.Length);
@@ -121,21 +121,21 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         {
             byte[] K = K1;
 
+            // a partial (or empty) last block is padded and uses the second key. Example: with
+            // bufferLen 20, byte 20 becomes 0x80 and bytes 21 to 31 become zero.
+            if (bufferLen % BLOCK_SIZE != 0 || bufferLen == 0)
+            {
+                buffer[bufferLen] = 0x80;
+                for (var idx = bufferLen + 1; idx < BUFFER_SIZE; ++idx)
+                {
+                    buffer[idx] = 0x00;
+                }
+                K = K2;
+            }
+
             // the first block is a full one if bufferLen falls into the second block
             if (bufferLen > BLOCK_SIZE)
             {
-                // a partial second block is padded and uses the second key. Example: with
-                // bufferLen 20, byte 20 becomes 0x80 and bytes 21 to 31 become zero.
-                if (bufferLen < BUFFER_SIZE)
-                {
-                    buffer[bufferLen] = 0x80;
-                    for (var idx = bufferLen + 1; idx < BUFFER_SIZE; ++idx)
-                    {
-                        buffer[idx] = 0x00;
-                    }
-                    K = K2;
-                }
-
                 // move it to the first block
                 Array.Copy(buffer, 0, blockBuffer, 0, BLOCK_SIZE);
                 aesCipher.update(blockBuffer, null);

@@ -328,14 +328,15 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             int tag = first;
 
             // Low five bits all set mean a multi-byte tag: further bytes are appended while their
-            // high bit is set. Example: 9F 81 01 gives 0x9F8101, and 5F 20 gives 0x5F20.
+            // high bit is set, or until the stream ends. Example: 9F 81 01 gives 0x9F8101, and 5F 20
+            // gives 0x5F20.
             if ((first & 0x1F) == 0x1F)
             {
                 do {
                     tag <<= 8;
                     first = (int)buffer.ReadByte();
                     tag |= (first & 0xff);
-                } while((first & 0x80) == 0x80);
+                } while(first != -1 && (first & 0x80) == 0x80);
             }
 
             return tag;

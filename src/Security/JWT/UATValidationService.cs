@@ -74,18 +74,21 @@ namespace LandeRen.Foundation.Security.JWT
 		public static UATValidationService GetInstance(PropertyLoader propertyLoader)
 		{
 			// Once built, a different loader is refused. Passing the same loader again just
-			// returns the instance.
-			if (INSTANCE.IsValueCreated && !ReferenceEquals(SingletonPropertyLoader, propertyLoader))
+			// returns the instance. The lock makes the check, the store and the build one step.
+			lock (INSTANCE)
 			{
-				throw new FoundationException("UATValidationService has already been build using a different property loader");
-			}
-			else
-			{
-				// The loader must be stored before INSTANCE.Value is read, because the factory
-				// reads it then.
-				SingletonPropertyLoader = propertyLoader;
+				if (INSTANCE.IsValueCreated && !ReferenceEquals(SingletonPropertyLoader, propertyLoader))
+				{
+					throw new FoundationException("UATValidationService has already been build using a different property loader");
+				}
+				else
+				{
+					// The loader must be stored before INSTANCE.Value is read, because the factory
+					// reads it then.
+					SingletonPropertyLoader = propertyLoader;
 							
-				return INSTANCE.Value;
+					return INSTANCE.Value;
+				}
 			}
 		}
 
