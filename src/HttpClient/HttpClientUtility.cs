@@ -50,10 +50,9 @@ namespace LandeRen.Foundation.HttpClient
             // name. Because Contains does a substring match, any longer name containing it also
             // counts.
             StrongCryptoIsEnabled = !string.IsNullOrEmpty(enabledFeatures) && enabledFeatures.Contains(EnabledFeatureNames.STRONG_CRYPTOGRAPHY);
-            bool strongCrypto = StrongCryptoIsEnabled;
-            servicePropertySource["landeren.security.jwt.component.verify_attr"] = strongCrypto.ToString();
-            servicePropertySource["landeren.security.jwt.component.encrypt"] = strongCrypto.ToString();
-            servicePropertySource["landeren.security.jwt.user.encrypt"] = strongCrypto.ToString();
+            servicePropertySource["landeren.security.jwt.component.verify_attr"] = StrongCryptoIsEnabled.ToString();
+            servicePropertySource[ComponentAuthConfiguration.ENCRYPT] = StrongCryptoIsEnabled.ToString();
+            servicePropertySource["landeren.security.jwt.user.encrypt"] = StrongCryptoIsEnabled.ToString();
             propertyLoader.RegisterPropertySource(servicePropertySource);
             propertyLoader.RegisterPropertySource(CommonAuthConfiguration.BuildDeploymentIDPropertySource(propertyLoader, DataPath.ROOT_INSTANCE));
             cryptoManager.init();
@@ -89,7 +88,7 @@ namespace LandeRen.Foundation.HttpClient
             // Additional fields
             if (obj != null)
             {
-                StringContent json = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(obj).ToString(), System.Text.Encoding.UTF8, "application/json");
+                StringContent json = new StringContent(JsonConvert.SerializeObject(obj), Encoding.UTF8, "application/json");
                 json.Headers.Add("Content-Disposition", "form-data; name=\"json\"");
                 multiPartForm.Add(json, "json");
             }
@@ -141,8 +140,7 @@ namespace LandeRen.Foundation.HttpClient
 
             HttpRequestMessage message = GetDefaultHeaders(requestContext, targetServiceType, endpoint, HttpMethod.Put, requstingUserDetails);
             // With no object, the PUT is sent with no body.
-            HttpContent data = obj != null ? new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(obj).ToString(), System.Text.Encoding.UTF8, "application/json") : null;
-            message.Content = data;
+            message.Content = obj != null ? new StringContent(JsonConvert.SerializeObject(obj), Encoding.UTF8, "application/json") : null;
             return ParsePostResponse(DoSendTask(message));
         }
 

@@ -1,17 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Http;
-using System.Runtime.ConstrainedExecution;
-using System.Runtime.CompilerServices;
 using LandeRen.Foundation.Common;
-using System.IdentityModel.Tokens.Jwt;
-using LandeRen.Foundation.Common.Web;
-using LandeRen.Foundation.UserManagement;
 using LandeRen.Foundation.HttpClient;
 using LandeRen.Foundation.Web;
 using LandeRen.Foundation.Common.UserMgnt.DTO;
 using LandeRen.Foundation.Common.UserMgnt.Exception;
-using System.ComponentModel.Design;
 
 namespace LandeRen.Foundation.UserManagement
 {
@@ -28,13 +22,13 @@ namespace LandeRen.Foundation.UserManagement
         /// </summary>
         public static string UMSBaseUrl { get; set; } = string.Empty;
 
-        public static Tuple<bool, HttpStatusCode, String, HttpClientException> UMSLogin(LandeRen.Foundation.Common.RequestContext context, UMSModel umsModel)
+        public static Tuple<bool, HttpStatusCode, String, HttpClientException> UMSLogin(RequestContext context, UMSModel umsModel)
         {
 
             Tuple<bool, HttpStatusCode, string, HttpClientException> result = null;
             // Login and the first-login password change sit under different base paths from the
             // /services/ums calls below.
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/auth/ums", "login");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_AUTH_SERVICE_URL, "login");
 
             try
             {
@@ -46,12 +40,12 @@ namespace LandeRen.Foundation.UserManagement
             }
             return result;
         }
-        public static Tuple<bool, HttpStatusCode, String, HttpClientException> UMSChangePassword(LandeRen.Foundation.Common.RequestContext context, UMSChangePasswordModel umsModel)
+        public static Tuple<bool, HttpStatusCode, String, HttpClientException> UMSChangePassword(RequestContext context, UMSChangePasswordModel umsModel)
         {
 
             Tuple<bool, HttpStatusCode, string, HttpClientException> result = null;
 
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/public", "changePasswordFirstLogin");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_PUBLIC_SERVICE_URL, "changePasswordFirstLogin");
 
             try
             {
@@ -74,7 +68,7 @@ namespace LandeRen.Foundation.UserManagement
             if (umsGroup == null) { throw new ArgumentNullException("umsGroup", "Parameter umsGroup is null"); }
             Tuple<bool, HttpStatusCode, string, HttpClientException> result = null;
 
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/services/ums", "groups/");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, "groups/");
 
             try
             {
@@ -103,7 +97,7 @@ namespace LandeRen.Foundation.UserManagement
             // the overload without a group uses.
             string endPoint = HttpClientCoreUtility.CreateEndpoint(
                 UMSBaseUrl, 
-                "/svc-fnd-ums/services/ums", 
+                CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, 
                 "groups/" + umsGroup.groupName
             );
 
@@ -128,7 +122,7 @@ namespace LandeRen.Foundation.UserManagement
 
 			string endPoint = HttpClientCoreUtility.CreateEndpoint(
 				UMSBaseUrl,
-                "/svc-fnd-ums/services/ums",
+                CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL,
 				"groups/"
 			);
 
@@ -150,7 +144,7 @@ namespace LandeRen.Foundation.UserManagement
 
 			string endPoint = HttpClientCoreUtility.CreateEndpoint(
 				UMSBaseUrl,
-				"/svc-fnd-ums/services/ums",
+				CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL,
                 "groups/" + umsGroup.groupName
             );
 
@@ -164,13 +158,13 @@ namespace LandeRen.Foundation.UserManagement
 			}
 			return result;
 		}
-		public static Tuple<bool, HttpStatusCode, String, HttpClientException> EditUMSSecurityGroup(RequestContext context, UMSGroupInfo umsGroup, LandeRen.Foundation.Common.UserMgnt.DTO.SOLRAZOUserAuthDetails requstingUserDetails = null)
+		public static Tuple<bool, HttpStatusCode, String, HttpClientException> EditUMSSecurityGroup(RequestContext context, UMSGroupInfo umsGroup, SOLRAZOUserAuthDetails requstingUserDetails = null)
 		{
 			if (umsGroup == null) { throw new ArgumentNullException("umsGroup", "Parameter umsGroup is null"); }
 
 			Tuple<bool, HttpStatusCode, string, HttpClientException> result = null;
 
-			string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/services/ums", "groups/");
+			string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, "groups/");
 
 			try
 			{
@@ -193,13 +187,13 @@ namespace LandeRen.Foundation.UserManagement
 		/// </summary>
 		public static bool IsTokenRevoked(RequestContext context, string umsToken)
         {
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/services/ums", "isTokenRevoked");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, "isTokenRevoked");
             // The token is sent as a raw string body. A null token makes StringContent throw
             // ArgumentNullException here.
             Tuple<bool, HttpStatusCode, String, HttpClientException> result = HttpClientCoreUtility.DoPost(context, ServiceType.USER_MANAGEMENT_SERVICE, endPoint, new StringContent(umsToken));
             if (!result.Item1)
             {
-                throw new UserManagementException("Could not connect to User Management Service.");
+                throw new UserManagementException(CONST.USER_MANAGEMENT_SERVICE_UNAVIALABLE);
             }
             bool ret;
             if (!bool.TryParse(result.Item3, out ret))
@@ -211,18 +205,18 @@ namespace LandeRen.Foundation.UserManagement
 
 		public static string RefreshToken(RequestContext context, string umsToken)
         {
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/services/ums", "refreshToken");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, "refreshToken");
             Tuple<bool, HttpStatusCode, String, HttpClientException> result = HttpClientCoreUtility.DoPost(context, ServiceType.USER_MANAGEMENT_SERVICE, endPoint, new StringContent(umsToken));
             if (!result.Item1)
             {
-                throw new UserManagementException("Could not connect to User Management Service.");
+                throw new UserManagementException(CONST.USER_MANAGEMENT_SERVICE_UNAVIALABLE);
             }
 
             string refreshedToken = result.Item3;
             // A null or empty body counts as failure even when the call itself succeeded.
             if (string.IsNullOrEmpty(refreshedToken))
             {
-                throw new UserManagementException("Unable to refresh UMS token.");
+                throw new UserManagementException(CONST.USER_MANAGEMENT_REFRESH_TOKEN_ERROR);
             }
             return refreshedToken;
 
@@ -235,7 +229,7 @@ namespace LandeRen.Foundation.UserManagement
         public static Tuple<bool, HttpStatusCode, String, HttpClientException> UMSLogout(string umsToken, RequestContext context)
         {
             Tuple<bool, HttpStatusCode, string, HttpClientException> result = null;
-            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, "/svc-fnd-ums/services/ums", "onLogout");
+            string endPoint = HttpClientCoreUtility.CreateEndpoint(UMSBaseUrl, CONST.ServiceEndPoints.USERMANAGEMENT_SERVICE_URL, "onLogout");
             try
             {
                 return HttpClientCoreUtility.DoPost(context, ServiceType.USER_MANAGEMENT_SERVICE, endPoint, new StringContent(umsToken));

@@ -1,16 +1,11 @@
-using Newtonsoft.Json;
-
 using System;
 using System.Collections.Generic;
 
-using Microsoft.IdentityModel.Tokens;
-using System.Diagnostics.Eventing.Reader;
 using LandeRen.Foundation.Common;
 using LandeRen.Foundation.Web;
 using LandeRen.Foundation.Common.UserMgnt.DTO;
 using LandeRen.Foundation.Common.UserMgnt.Exception;
 using LandeRen.Foundation.Crypto.JWT;
-using Log4NetLogger = LandeRen.Foundation.Common.Log;
 
 namespace LandeRen.Foundation.Security.JWT
 {
@@ -47,7 +42,7 @@ namespace LandeRen.Foundation.Security.JWT
 		/// </summary>
 		protected JWTIdentity UATIdentity { get; } = new JWTIdentity.Identity(new ServiceId(ServiceType.USER_MANAGEMENT_SERVICE.AppName), ServiceType.USER_MANAGEMENT_SERVICE, TenantId.GLOBAL);
 
-		//supply global ums as this this is validator for ums type only
+		//supply global ums as this is validator for ums type only
 		protected UATValidationService(PropertyLoader propertyLoader) : base(ServiceType.USER_MANAGEMENT_SERVICE, new ServiceId(ServiceType.USER_MANAGEMENT_SERVICE.AppName), propertyLoader)
 		{
 		}
@@ -62,10 +57,7 @@ namespace LandeRen.Foundation.Security.JWT
 		/// unless GetInstance(PropertyLoader) ran first.
 		/// </summary>
 		private static readonly Lazy<UATValidationService> INSTANCE = new Lazy<UATValidationService>(
-			()=> {
-				UATValidationService uatValidationService = new UATValidationService(SingletonPropertyLoader);
-				return uatValidationService;
-			}, System.Threading.LazyThreadSafetyMode.PublicationOnly
+			() => new UATValidationService(SingletonPropertyLoader), System.Threading.LazyThreadSafetyMode.PublicationOnly
 			);
 		public static UATValidationService GetInstance() 
 		{
@@ -156,9 +148,9 @@ namespace LandeRen.Foundation.Security.JWT
 			string token = jweToken;
 			// The check is case-sensitive and needs exactly one space. "Bearer abc" becomes "abc",
 			// while "bearer abc" is validated unchanged.
-			if (token.StartsWith("Bearer "))
+			if (token.StartsWith(CONST.SERVICEAUTHTOKEN_PREFIX))
 			{
-				token = jweToken.Substring(7);
+				token = jweToken.Substring(CONST.SERVICEAUTHTOKEN_PREFIX.Length);
 			}
 			UATClaims claims = Validate<UATClaims>(token);
 
