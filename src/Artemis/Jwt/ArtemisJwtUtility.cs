@@ -67,7 +67,7 @@ namespace LandeRen.Foundation.Artemis.Jwt
                 }
                 if (cert.HasPrivateKey)
                 {
-                    using (RSACryptoServiceProvider publicKey = ((RSACryptoServiceProvider)cert.PublicKey.Key))
+                    using (RSACryptoServiceProvider publicKey = (RSACryptoServiceProvider)cert.PublicKey.Key)
                     {
                         RSAParameters parameters = publicKey.ExportParameters(false);
                         X509Chain xc = new X509Chain();
@@ -110,7 +110,7 @@ namespace LandeRen.Foundation.Artemis.Jwt
                                     "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256",
                                     "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256")), payload);
 
-                        jwtToken = (new JwtSecurityTokenHandler()).WriteToken(token);
+                        jwtToken = new JwtSecurityTokenHandler().WriteToken(token);
 
                         if(cac.EncryptToken)
                         {
@@ -172,7 +172,7 @@ namespace LandeRen.Foundation.Artemis.Jwt
                     inputJwt = inputRsaJwt;
                 }
 
-                JwtSecurityToken token = (JwtSecurityToken)(new JwtSecurityTokenHandler()).ReadToken(inputJwt);
+                JwtSecurityToken token = (JwtSecurityToken)new JwtSecurityTokenHandler().ReadToken(inputJwt);
                 Dictionary<string, Claim> claims = (token != null) ? token.Claims.ToDictionary(c => c.Type) : null;
                 Claim artemisClaim = claims.ContainsKey(ARTEMIS_JWT_CONFIRMATION) ? claims[ARTEMIS_JWT_CONFIRMATION] : null;
                 long iat = 0;
@@ -217,28 +217,28 @@ namespace LandeRen.Foundation.Artemis.Jwt
         
         private static Dictionary<string, string> GetRequestAttributes(string certificateThumbprint, string applicationAuthorizationKey, string componentName, string serialNumber, ulong? counter)
         {
-            PropertyLoader cleintPropertyLoader = new PropertyLoader();
+            PropertyLoader clientPropertyLoader = new PropertyLoader();
             return new Dictionary<string, string>
             {
-                { JWTConstants.CERTIFICATE_THUMBPRINT, string.IsNullOrEmpty(certificateThumbprint) ? cleintPropertyLoader.getProperty(JWTConstants.CERTIFICATE_THUMBPRINT): certificateThumbprint},
-                { JWTConstants.APPLICATION_AUTH_KEY, string.IsNullOrEmpty(applicationAuthorizationKey) ? cleintPropertyLoader.getProperty(JWTConstants.APPLICATION_AUTH_KEY): applicationAuthorizationKey},
-                { JWTConstants.COMPONENT_NAME, string.IsNullOrEmpty(componentName) ? cleintPropertyLoader.getProperty(JWTConstants.COMPONENT_NAME): componentName},
-                { JWTConstants.COMP_SERIAL_NUMBER, string.IsNullOrEmpty(serialNumber) ? cleintPropertyLoader.getProperty(JWTConstants.COMP_SERIAL_NUMBER): serialNumber},
-                { JWTConstants.COMP_REQ_COUNTER, counter.HasValue ? counter.Value.ToString() : cleintPropertyLoader.getProperty(JWTConstants.COMP_REQ_COUNTER)}
+                { JWTConstants.CERTIFICATE_THUMBPRINT, string.IsNullOrEmpty(certificateThumbprint) ? clientPropertyLoader.getProperty(JWTConstants.CERTIFICATE_THUMBPRINT): certificateThumbprint},
+                { JWTConstants.APPLICATION_AUTH_KEY, string.IsNullOrEmpty(applicationAuthorizationKey) ? clientPropertyLoader.getProperty(JWTConstants.APPLICATION_AUTH_KEY): applicationAuthorizationKey},
+                { JWTConstants.COMPONENT_NAME, string.IsNullOrEmpty(componentName) ? clientPropertyLoader.getProperty(JWTConstants.COMPONENT_NAME): componentName},
+                { JWTConstants.COMP_SERIAL_NUMBER, string.IsNullOrEmpty(serialNumber) ? clientPropertyLoader.getProperty(JWTConstants.COMP_SERIAL_NUMBER): serialNumber},
+                { JWTConstants.COMP_REQ_COUNTER, counter.HasValue ? counter.Value.ToString() : clientPropertyLoader.getProperty(JWTConstants.COMP_REQ_COUNTER)}
             };
         }
 
-        private static void ValidateAttributes(Dictionary<string, string> rsaAttributes)
+        private static void ValidateAttributes(Dictionary<string, string> attributes)
         {
-            if (string.IsNullOrEmpty(rsaAttributes[JWTConstants.CERTIFICATE_THUMBPRINT]))
+            if (string.IsNullOrEmpty(attributes[JWTConstants.CERTIFICATE_THUMBPRINT]))
             {
                 throw new ArgumentException("Certificate thumbprint is required to generate a token.");
             }
-            if (string.IsNullOrEmpty(rsaAttributes[JWTConstants.APPLICATION_AUTH_KEY]))
+            if (string.IsNullOrEmpty(attributes[JWTConstants.APPLICATION_AUTH_KEY]))
             {
                 throw new ArgumentException("Authentication keys is required to generate a token.");
             }
-            if (string.IsNullOrEmpty(rsaAttributes[JWTConstants.COMPONENT_NAME]))
+            if (string.IsNullOrEmpty(attributes[JWTConstants.COMPONENT_NAME]))
             {
                 throw new ArgumentException("Component name is required to generate a token.");
             }

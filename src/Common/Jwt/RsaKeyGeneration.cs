@@ -13,8 +13,6 @@ namespace LandeRen.Foundation.Common.Jwt
         {
             var rsa = new RSACryptoServiceProvider(2048);
 
-            var publicKey = rsa.ExportParameters(true);
-
             return new RsaKeyGenerationResult
             {
                 PublicAndPrivateKey = rsa.ToXmlString(true),
@@ -49,7 +47,6 @@ namespace LandeRen.Foundation.Common.Jwt
             rsa.FromXmlString(keyResult.PublicAndPrivateKey);
 
             var tokenHandler = new JwtSecurityTokenHandler();
-            var token = string.Empty;
 
             var claims = new List<Claim>
             {
@@ -57,7 +54,7 @@ namespace LandeRen.Foundation.Common.Jwt
             };
 
 
-            var token2 = new JwtSecurityToken
+            var jwtToken = new JwtSecurityToken
             (
                 issuer: issuer,
                 audience: audience,
@@ -71,7 +68,7 @@ namespace LandeRen.Foundation.Common.Jwt
             );
 
 
-            token = tokenHandler.WriteToken(token2);
+            var token = tokenHandler.WriteToken(jwtToken);
 
             Console.WriteLine("Token string: {0}", token);
 

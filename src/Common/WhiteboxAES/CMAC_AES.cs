@@ -183,7 +183,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 @out[i] = (byte)((next << 1) | overflow);
                 overflow = (byte)((next >>> 7) & 0x01);
             }
-            @out[15] ^= (overflow != 0) ? (byte)0x87 : (byte)0x00;
+            @out[BLOCK_SIZE - 1] ^= (overflow != 0) ? (byte)0x87 : (byte)0x00;
         }
     }
 }

@@ -347,17 +347,17 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 return "State{state=null}";
             }
 
-            StringBuilder B = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             int l = this.state.Length;
             for (int i = 0; i < l; i++)
             {
-                B.Append(string.Format("{0:X2}", (state[i] & 0xFF)));
+                builder.Append(string.Format("{0:X2}", state[i]));
                 if ((i + 1) != l)
                 {
-                    B.Append(" ");
+                    builder.Append(" ");
                 }
             }
-            return B.ToString();
+            return builder.ToString();
         }
     }
 }

@@ -127,20 +127,20 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             if (tag > 0xffff)
             {
                 tagBytes = new byte[3];
-                tagBytes[0] = (byte)((tag >>> 16));
-                tagBytes[1] = (byte)((tag >>> 8));
-                tagBytes[2] = (byte)((tag >>> 0));
+                tagBytes[0] = (byte)(tag >>> 16);
+                tagBytes[1] = (byte)(tag >>> 8);
+                tagBytes[2] = (byte)tag;
             }
             else if (tag > 0xff)
             {
                 tagBytes = new byte[2];
-                tagBytes[0] = (byte)((tag >>> 8));
-                tagBytes[1] = (byte)((tag >>> 0));
+                tagBytes[0] = (byte)(tag >>> 8);
+                tagBytes[1] = (byte)tag;
             }
             else
             {
                 tagBytes = new byte[1];
-                tagBytes[0] = (byte)((tag >>> 0));
+                tagBytes[0] = (byte)tag;
             }
 
             return tagBytes;
@@ -158,27 +158,27 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             {
                 l = new byte[4];
                 l[0] = (byte)0x83;
-                l[1] = (byte)((size >>> 16));
-                l[2] = (byte)((size >>> 8));
-                l[3] = (byte)((size >>> 0));
+                l[1] = (byte)(size >>> 16);
+                l[2] = (byte)(size >>> 8);
+                l[3] = (byte)size;
             }
             else if (size > 0xff)
             {
                 l = new byte[3];
                 l[0] = (byte)0x82;
-                l[1] = (byte)((size >>> 8));
-                l[2] = (byte)((size >>> 0));
+                l[1] = (byte)(size >>> 8);
+                l[2] = (byte)size;
             }
             else if (size > 127)
             {
                 l = new byte[2];
                 l[0] = (byte)0x81;
-                l[1] = (byte)((size >>> 0));
+                l[1] = (byte)size;
             }
             else
             {
                 l = new byte[1];
-                l[0] = (byte)((size >>> 0));
+                l[0] = (byte)size;
             }
             return l;
         }
@@ -334,7 +334,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             {
                 do {
                     tag <<= 8;
-                    first = (int)buffer.ReadByte();
+                    first = buffer.ReadByte();
                     tag |= (first & 0xff);
                 } while(first != -1 && (first & 0x80) == 0x80);
             }

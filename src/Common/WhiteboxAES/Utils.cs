@@ -18,7 +18,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
             if (bits >= 256) { bits >>>= 8; log += 8;}
             if (bits >= 16)  { bits >>>= 4; log += 4;}
             if (bits >= 4)   { bits >>>= 2; log += 2;}
-            return log + (int)((uint)bits >> 1);
+            return log + (bits >>> 1);
         }
         /// <summary>
         /// Reads four bytes little-endian, with b[0] lowest. The result is 0 to 2^32-1 and never
@@ -34,10 +34,10 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         /// </summary>
         public static void long2byte(byte[] b, long a)
         {
-            b[0] = (byte)((long)((ulong)a & 0xFF));
-            b[1] = (byte)((long)((ulong)a >> 8 & 0xFF));
-            b[2] = (byte)((long)((ulong)a >> 16 & 0xFF));
-            b[3] = (byte)((long)((ulong)a >> 24 & 0xFF));
+            b[0] = (byte)(a & 0xFF);
+            b[1] = (byte)(a >>> 8 & 0xFF);
+            b[2] = (byte)(a >>> 16 & 0xFF);
+            b[3] = (byte)(a >>> 24 & 0xFF);
         }
 
         public static byte[] long2byte(long a)
@@ -52,7 +52,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         /// </summary>
         public static byte long2byte(long a, int idx)
         {
-            return (byte)((long)((long)((ulong)a >> 8 * idx) & 0xFF));
+            return (byte)(a >>> 8 * idx & 0xFF);
         }
 
         public static long byte2long(byte a, int idx)
@@ -82,7 +82,7 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 int tmp = input[i];
                 for (int k = 0; k < 32; k++)
                 {
-                    int bit = ((int)((uint)tmp >> k)) & 0x01;
+                    int bit = (tmp >>> k) & 0x01;
                     output += bit;
                 }
                 if (i != input.Length - 1)

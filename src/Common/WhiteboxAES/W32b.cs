@@ -168,18 +168,18 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
                 return "W32b{b=null}";
             }
 
-            StringBuilder B = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             int l = this.b.Length;
             for (int i = 0; i < l; i++)
             {
-                B.Append(String.Format("0x{0:X2}", (b[i] & 0xFF)));
+                builder.Append(String.Format("0x{0:X2}", b[i]));
                 if ((i + 1) != l)
                 {
-                    B.Append(", ");
+                    builder.Append(", ");
                 }
             }
             // The mem part prints the array's type name, not a memory address.
-            return "W32b{b=" + B.ToString() + ";mem=" + this.b + "}";
+            return "W32b{b=" + builder.ToString() + ";mem=" + this.b + "}";
         }
     }
 }

@@ -62,11 +62,11 @@ namespace LandeRen.Foundation.Common.WhiteboxAES
         /// </summary>
         public static byte[] xorA(byte[][] xor, byte[] a, byte[] b)
         {
-            for (int box = 0; box < 4; box++)
+            for (int box = 0; box < XORBox.WIDTH; box++)
                 a[box] = (byte)((xor[2*box][((a[box] >>> 4) & 0x0F)<<4 |
                         ((b[box] >>> 4) & 0x0F)]<<4 | 
-                        xor[2*box+1][((a[box]) & 0x0F)<<4 |
-                        ((b[box]>>0) & 0x0F)]));
+                        xor[2*box+1][(a[box] & 0x0F)<<4 |
+                        (b[box] & 0x0F)]));
             return a;
         }
 
