@@ -93,7 +93,7 @@ internal static class RectangularArrays
 		return array;
 	}
 
-	internal static byte[][] ReturnRectangularSbyteArray(int size1, int size2)
+	internal static byte[][] ReturnRectangularByteArray(int size1, int size2)
 	{
 		byte[][] array;
 		if (size1 > -1)
