@@ -43,7 +43,7 @@ namespace LandeRen.Foundation.Tests
             Assert.Equal("deployment-1", DeploymentLoader("deployment-1", new DictionaryPropertySource()).getProperty(CommonAuthConfiguration.DEPLOYMENT_ID));
         }
 
-        private static ComponentAuthConfiguration Configuration(string deploymentId, string encrypt)
+        internal static ComponentAuthConfiguration Configuration(string deploymentId, string encrypt)
         {
             CryptoManagerPBE cryptoManager = new CryptoManagerPBE();
             cryptoManager.init();

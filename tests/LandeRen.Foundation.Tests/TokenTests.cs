@@ -3,7 +3,6 @@ using LandeRen.Foundation.Common.Jwt;
 using LandeRen.Foundation.Common.UserMgnt.DTO;
 using LandeRen.Foundation.Common.UserMgnt.Exception;
 using LandeRen.Foundation.Common.Web.Jwt.ComponentAuth;
-using LandeRen.Foundation.Crypto;
 using LandeRen.Foundation.Crypto.JWT;
 using LandeRen.Foundation.Security.JWT;
 using LandeRen.Foundation.StandIn;
@@ -29,10 +28,7 @@ namespace LandeRen.Foundation.Tests
 
         private static string ServiceToken(string encrypt)
         {
-            CryptoManagerPBE cryptoManager = new CryptoManagerPBE();
-            cryptoManager.init();
-            PropertyLoader loader = SettingsTests.DeploymentLoader("test-deployment", new DictionaryPropertySource { [ComponentAuthConfiguration.ENCRYPT] = encrypt });
-            JwtServiceComponentAuthImpl generator = new JwtServiceComponentAuthImpl(ServiceType.CONFIG_SERVICE, new ComponentAuthConfiguration(loader, cryptoManager));
+            JwtServiceComponentAuthImpl generator = new JwtServiceComponentAuthImpl(ServiceType.CONFIG_SERVICE, SettingsTests.Configuration("test-deployment", encrypt));
             return generator.generateToken(new CatPayload(ServiceType.CONFIG_SERVICE, ServiceType.USER_MANAGEMENT_SERVICE, user));
         }
 
